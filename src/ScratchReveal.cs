@@ -50,7 +50,7 @@ public class ScratchReveal : MonoBehaviour
         Color[] clearPixels = new Color[texWidth * texHeight];
         for (int i = 0; i < clearPixels.Length; i++)
         {
-            clearPixels[i] = Color.black; 
+            clearPixels[i] = Color.clear;
         }
         maskTexture.SetPixels(clearPixels);
         maskTexture.Apply();
