@@ -43,16 +43,7 @@ namespace UnityEngine
         private static void Frame()
         {
             now += DeltaTime;
-            List<MonoBehaviour> running = objects.Where(go => go.activeInHierarchy)
-                .SelectMany(go => go.components.OfType<MonoBehaviour>()).ToList();
-            foreach (MonoBehaviour b in running)
-            {
-                if (!b.started && Alive(b))
-                {
-                    b.started = true;
-                    Call(b, "Start");
-                }
-            }
+            List<MonoBehaviour> running = StartPending();
             foreach (MonoBehaviour b in running)
             {
                 if (b.started && Alive(b)) Call(b, "Update");
@@ -71,6 +62,22 @@ namespace UnityEngine
                 go.transform.Reparent(null);
             }
             if (pendingScene != null) LoadScene();
+        }
+
+        // Start runs before a script's first Update and before input reaches it.
+        private static List<MonoBehaviour> StartPending()
+        {
+            List<MonoBehaviour> running = objects.Where(go => go.activeInHierarchy)
+                .SelectMany(go => go.components.OfType<MonoBehaviour>()).ToList();
+            foreach (MonoBehaviour b in running)
+            {
+                if (!b.started && Alive(b))
+                {
+                    b.started = true;
+                    Call(b, "Start");
+                }
+            }
+            return running;
         }
 
         private static bool Alive(Behaviour b) => !b.destroyed && b.enabled && b.gameObject.activeInHierarchy;
@@ -258,6 +265,7 @@ namespace UnityEngine
         /// </summary>
         public static void Pointer(GameObject go, string kind)
         {
+            StartPending();
             Collider2D collider = go.GetComponent<Collider2D>();
             if (!go.activeInHierarchy || (collider != null && !collider.enabled)) return;
             PointerEventData data = new PointerEventData();
