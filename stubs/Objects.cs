@@ -286,7 +286,7 @@ namespace UnityEngine
 
         internal bool Ready => waitingFor switch
         {
-            WaitForSeconds _ => Host.now >= resumeAt - 1e-9,
+            WaitForSeconds _ => Host.now >= resumeAt - 1e-4,
             WaitUntil until => until.predicate(),
             Coroutine other => other.done,
             _ => true

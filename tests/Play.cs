@@ -19,11 +19,16 @@ public static class Play
     }
 
     // The Game scene after the first deal, with the given hands in place of the dealt ones.
-    public static GameManager Dealt(Card[] player, Card[] witch)
+    public static GameManager Dealt(Card[] player, Card[] witch, int lives = 3)
     {
         Load("Game");
-        Host.Run(9);
         GameManager gm = Object.FindObjectOfType<GameManager>();
+        if (lives != gm.maxLives)
+        {
+            gm.maxLives = lives;
+            gm.StartNewSession();
+        }
+        Host.Run(9);
         Assert.Equal(GameManager.GamePhase.PlayerTurn, gm.CurrentPhase);
         gm.playerHand.Clear();
         gm.playerHand.AddRange(player);
