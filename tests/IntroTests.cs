@@ -59,7 +59,8 @@ public class IntroTests
         Pointer("SmallMirror");
         Host.Run(2f);
         Pointer("SmallMirror");
-        Assert.False(cover.gameObject.activeSelf);
+        Host.Run(0.2f);
+        Assert.Equal(0f, cover.color.a);
     }
 
     [Fact]

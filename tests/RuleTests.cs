@@ -84,18 +84,20 @@ public class RuleTests
     [Fact]
     public void WithTheDeckEmptyEndTurnIsIgnoredAndAStealPassesToTheWitch()
     {
-        GameManager gm = Dealt(Cards(Two, Two, Three), Cards(Four, Five));
+        GameManager gm = Dealt(Cards(Two, Two, Three), Cards());
         Pointer("Canvas/PlayerHand/0");
         Pointer("Canvas/PlayerHand/1");
         Host.Run(0.4f);
         EmptyDeck(gm);
         Pointer("Canvas/EndTurn");
-        Host.Step();
         Assert.True(gm.IsDeckEmpty);
         Assert.Equal(GameManager.GamePhase.PlayerTurn, gm.CurrentPhase);
-        gm.EndPlayerTurn();
-        Assert.Equal(GameManager.GamePhase.PlayerTurn, gm.CurrentPhase);
         Assert.False(At<Button>("Canvas/EndTurn").interactable);
+        gm.EndPlayerTurn();
+        Assert.False(gm.IsAIProcessing);
+        gm.aiHand.AddRange(Cards(Four, Five));
+        gm.OnHandsChanged();
+        Host.Step();
         Pointer("Canvas/WitchHandPanel/0");
         Assert.Equal(GameManager.GamePhase.AITurn, gm.CurrentPhase);
         Host.Run(3.1f);
