@@ -319,7 +319,7 @@ namespace UnityEngine
 
         /// <summary>
         /// The screen as text: each active object by its path (a name, or the child index where
-        /// siblings share it), its local position and what its components show.
+        /// siblings share it), its local position, its tilt and what its components show.
         /// </summary>
         public static string Dump()
         {
@@ -336,6 +336,8 @@ namespace UnityEngine
                 if (!go.activeSelf) continue;
                 string name = level.Count(t => t.gameObject.name == go.name) > 1 ? i.ToString() : go.name;
                 text.Append(prefix + name).Append(" pos=").Append(go.transform.localPosition);
+                Quaternion rotation = go.transform.localRotation;
+                if (rotation.z != 0) text.Append(" tilt=").Append(Format(2 * Math.Atan2(rotation.z, rotation.w) * 180 / Math.PI));
                 foreach (string shown in go.components.Select(c => c.Describe()).Where(s => s != null)) text.Append(' ').Append(shown);
                 text.Append('\n');
                 DumpLevel(go.transform.children, prefix + name + "/", text);

@@ -9,19 +9,6 @@ public class GameTests
 {
     private static Transform PlayerCard(int index) => At("Canvas/PlayerHand").transform.GetChild(index);
 
-    private static int VisibleDeckCards()
-    {
-        Transform cards = At("Deck/Cards").transform;
-        return Enumerable.Range(0, cards.childCount).Count(i => cards.GetChild(i).gameObject.activeSelf);
-    }
-
-    private static void DiscardPair(int first, int second)
-    {
-        Pointer("Canvas/PlayerHand/" + first);
-        Pointer("Canvas/PlayerHand/" + second);
-        Host.Run(0.4f);
-    }
-
     [Fact]
     public void TutorialFadesThenShowsThePanelUntilStart()
     {
@@ -124,7 +111,7 @@ public class GameTests
         Assert.Equal("11", Text("Canvas/DeckCount"));
 
         gm = Dealt(Cards(Two, Two, Three), Cards(Four));
-        DiscardPair(0, 1);
+        DiscardPair();
         while (gm.GetDeckCount() > 1) gm.DrawCard();
         Pointer("Canvas/EndTurn");
         Host.Run(1f);

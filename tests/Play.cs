@@ -53,6 +53,19 @@ public static class Play
 
     public static string Text(string path) => At<TMPro.TextMeshProUGUI>(path).text;
 
+    public static void DiscardPair(int first = 0, int second = 1)
+    {
+        Pointer("Canvas/PlayerHand/" + first);
+        Pointer("Canvas/PlayerHand/" + second);
+        Host.Run(0.4f);
+    }
+
+    public static int VisibleDeckCards()
+    {
+        Transform cards = Host.Find("Deck/Cards").transform;
+        return Enumerable.Range(0, cards.childCount).Count(i => cards.GetChild(i).gameObject.activeSelf);
+    }
+
     // Drains the deck, as draws from it would.
     public static void EmptyDeck(GameManager gm)
     {

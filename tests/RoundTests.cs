@@ -7,13 +7,6 @@ using static Play;
 
 public class RoundTests
 {
-    private static void DiscardPair()
-    {
-        Pointer("Canvas/PlayerHand/0");
-        Pointer("Canvas/PlayerHand/1");
-        Host.Run(0.4f);
-    }
-
     [Fact]
     public void LoneSpadeQueenLosesALifeAndANewRoundIsDealt()
     {

@@ -85,9 +85,7 @@ public class RuleTests
     public void WithTheDeckEmptyEndTurnIsIgnoredAndAStealPassesToTheWitch()
     {
         GameManager gm = Dealt(Cards(Two, Two, Three), Cards());
-        Pointer("Canvas/PlayerHand/0");
-        Pointer("Canvas/PlayerHand/1");
-        Host.Run(0.4f);
+        DiscardPair();
         EmptyDeck(gm);
         Pointer("Canvas/EndTurn");
         Assert.True(gm.IsDeckEmpty);
@@ -111,16 +109,14 @@ public class RuleTests
         Load("Game");
         Host.Run(9f);
         DeckVisual deck = UnityEngine.Object.FindObjectOfType<DeckVisual>();
-        Transform cards = At("Deck/Cards").transform;
-        Func<int> visible = () => Enumerable.Range(0, cards.childCount).Count(i => cards.GetChild(i).gameObject.activeSelf);
-        Assert.Equal(4, visible());
+        Assert.Equal(4, VisibleDeckCards());
         deck.SetCardCount(3);
-        Assert.Equal(3, visible());
+        Assert.Equal(3, VisibleDeckCards());
         bool done = false;
         deck.DrawToPlayer(() => done = true);
         Host.Run(0.55f);
         Assert.True(done);
-        Assert.Equal(2, visible());
+        Assert.Equal(2, VisibleDeckCards());
         Assert.Equal(2, deck.GetRemainingCards());
     }
 }
