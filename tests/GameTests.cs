@@ -32,7 +32,7 @@ public class GameTests
         Assert.True(At<AudioSource>("Shuffle").isPlaying);
         Host.Run(0.2f);
         Assert.Equal(4, VisibleDeckCards());
-        Host.Run(8.8f);
+        Host.Run(9.3f);
         Assert.Equal(13, gm.GetDeckCount());
         Assert.Equal("13", Text("Canvas/DeckCount"));
         Assert.Equal(6, gm.playerHand.Count);

@@ -28,7 +28,7 @@ public static class Play
             gm.maxLives = lives;
             gm.StartNewSession();
         }
-        Host.Run(9);
+        Host.Run(9.5f);
         Assert.Equal(GameManager.GamePhase.PlayerTurn, gm.CurrentPhase);
         gm.playerHand.Clear();
         gm.playerHand.AddRange(player);

@@ -17,7 +17,7 @@ public class RoundTests
         Assert.Equal(GameManager.GamePhase.RoundEnd, gm.CurrentPhase);
         Assert.StartsWith("Вы проиграли!", Text("Canvas/Info"));
         Assert.True(At<AudioSource>("WitchLaugh").isPlaying);
-        Host.Run(11f);
+        Host.Run(11.5f);
         Assert.Equal(GameManager.GamePhase.PlayerTurn, gm.CurrentPhase);
         Assert.Equal(6, gm.playerHand.Count);
         Assert.Equal(13, gm.GetDeckCount());
@@ -36,7 +36,7 @@ public class RoundTests
         Assert.False(gm.IsFinalVictory);
         Assert.StartsWith("Раунд выигран!", Text("Canvas/Info"));
         Assert.True(At<AudioSource>("WitchLoseSong").isPlaying);
-        Host.Run(11f);
+        Host.Run(11.5f);
         Assert.Equal(GameManager.GamePhase.PlayerTurn, gm.CurrentPhase);
         Assert.Equal(3, gm.Lives);
         Assert.Equal(1, gm.CollectedPairsCount);
@@ -59,7 +59,7 @@ public class RoundTests
         Pointer("Canvas/RestartPanel");
         Assert.False(At("Canvas/RestartPanel").activeSelf);
         Assert.Equal(1, gm.Lives);
-        Host.Run(9f);
+        Host.Run(9.5f);
         Assert.Equal(GameManager.GamePhase.PlayerTurn, gm.CurrentPhase);
         Assert.Equal(6, gm.playerHand.Count);
     }

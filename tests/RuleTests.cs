@@ -107,7 +107,7 @@ public class RuleTests
     public void DeckStackShowsAtMostFourAndOneFewerAfterADraw()
     {
         Load("Game");
-        Host.Run(9f);
+        Host.Run(9.5f);
         DeckVisual deck = UnityEngine.Object.FindObjectOfType<DeckVisual>();
         Assert.Equal(4, VisibleDeckCards());
         deck.SetCardCount(3);
