@@ -99,8 +99,9 @@ public static class Scenes
         Set(witchCards, "handFollower", witchHand.AddComponent<HandFollower>());
 
         GameObject lantern = Sprite("Lantern", null, "lantern", 0, -2);
-        Set(lantern.AddComponent<FollowMouseX>(), "minX", -6f);
-        Set(lantern.GetComponent<FollowMouseX>(), "maxX", 6f);
+        FollowMouseX follow = lantern.AddComponent<FollowMouseX>();
+        Set(follow, "minX", -6f);
+        Set(follow, "maxX", 6f);
 
         Transform playerHand = Ui<Image>("PlayerHand", canvas, 0, -400).transform;
         Transform witchPanel = Ui<Image>("WitchHandPanel", canvas, 0, 400).transform;

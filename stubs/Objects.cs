@@ -227,22 +227,28 @@ namespace UnityEngine
 
         private Rect ParentRect => parent is RectTransform p ? p.rect : new Rect(0, 0, 0, 0);
 
-        private Vector2 AnchorPoint => new Vector2(
-            ((anchorMin.x + anchorMax.x) / 2 - 0.5f) * ParentRect.width,
-            ((anchorMin.y + anchorMax.y) / 2 - 0.5f) * ParentRect.height);
+        private Vector2 AnchorPoint
+        {
+            get
+            {
+                Rect parentRect = ParentRect;
+                return new Vector2(((anchorMin.x + anchorMax.x) / 2 - 0.5f) * parentRect.width, ((anchorMin.y + anchorMax.y) / 2 - 0.5f) * parentRect.height);
+            }
+        }
 
         public Vector2 anchoredPosition
         {
             get => (Vector2)localPosition - AnchorPoint;
-            set => localPosition = new Vector3(value.x + AnchorPoint.x, value.y + AnchorPoint.y, localPosition.z);
+            set => localPosition = (Vector3)(value + AnchorPoint) + new Vector3(0, 0, localPosition.z);
         }
 
         public Rect rect
         {
             get
             {
-                float width = sizeDelta.x + (anchorMax.x - anchorMin.x) * ParentRect.width;
-                float height = sizeDelta.y + (anchorMax.y - anchorMin.y) * ParentRect.height;
+                Rect parentRect = ParentRect;
+                float width = sizeDelta.x + (anchorMax.x - anchorMin.x) * parentRect.width;
+                float height = sizeDelta.y + (anchorMax.y - anchorMin.y) * parentRect.height;
                 return new Rect(-width / 2, -height / 2, width, height);
             }
         }
