@@ -74,12 +74,28 @@ namespace UnityEngine
             }
         }
 
-        internal override string Describe() => $"sprite={sprite?.name} alpha={Host.Format(color.a)}";
+        internal override string Describe() => Host.Shown(sprite, color);
     }
 
     public class SpriteMask : Behaviour
     {
         public Sprite sprite;
+
+        // The share of the sprite's texture that the mask uncovers: its pixels with alpha above zero.
+        internal override string Describe()
+        {
+            if (sprite == null) return null;
+            Texture2D texture = sprite.texture;
+            int uncovered = 0;
+            for (int y = 0; y < texture.height; y++)
+            {
+                for (int x = 0; x < texture.width; x++)
+                {
+                    if (texture.GetPixel(x, y).a > 0) uncovered++;
+                }
+            }
+            return $"revealed={Host.Format(100.0 * uncovered / (texture.width * texture.height))}%";
+        }
     }
 
     public class Collider2D : Behaviour

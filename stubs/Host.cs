@@ -319,10 +319,12 @@ namespace UnityEngine
 
         /// <summary>
         /// The screen as text: each active object by its path (a name, or the child index where
-        /// siblings share it), its local position, its tilt and what its components show.
+        /// siblings share it), its local position, its tilt and what its components show. Pending
+        /// Starts run first, as Unity runs them before the first frame it draws.
         /// </summary>
         public static string Dump()
         {
+            StartPending();
             StringBuilder text = new StringBuilder($"scene {SceneName}, time {Format(now)}\n");
             DumpLevel(Roots.Select(go => go.transform).ToList(), "", text);
             return text.ToString();
@@ -342,6 +344,14 @@ namespace UnityEngine
                 text.Append('\n');
                 DumpLevel(go.transform.children, prefix + name + "/", text);
             }
+        }
+
+        // A sprite line: its name, alpha, and its colour where that is not white.
+        internal static string Shown(Sprite sprite, Color color)
+        {
+            string shown = $"sprite={sprite?.name} alpha={Format(color.a)}";
+            if (color.r == 1 && color.g == 1 && color.b == 1) return shown;
+            return shown + $" color=({Format(color.r)}, {Format(color.g)}, {Format(color.b)})";
         }
 
         internal static string Format(double value) => value.ToString("0.##", CultureInfo.InvariantCulture);

@@ -66,7 +66,7 @@ namespace UnityEngine.UI
     {
         public Sprite sprite;
 
-        internal override string Describe() => $"sprite={sprite?.name} alpha={Host.Format(color.a)}";
+        internal override string Describe() => Host.Shown(sprite, color);
     }
 
     public class Text : Graphic
