@@ -58,6 +58,10 @@ public static class Scenes
     private static void BuildGame()
     {
         Camera();
+        // First, so its Start deals before the progress UI reads the lives.
+        GameObject managers = new GameObject("GameManager");
+        GameManager gm = managers.AddComponent<GameManager>();
+        UIManager ui = managers.AddComponent<UIManager>();
         Transform canvas = Canvas();
         Transform prefabs = new GameObject("Prefabs").transform;
         prefabs.gameObject.SetActive(false);
@@ -129,9 +133,6 @@ public static class Scenes
         Set(tutorialManager, "tutorialPanel", panel);
         Set(tutorialManager, "startButton", Button("Start", panel.transform, "Начать", 0, -200));
 
-        GameObject managers = new GameObject("GameManager");
-        GameManager gm = managers.AddComponent<GameManager>();
-        UIManager ui = managers.AddComponent<UIManager>();
         gm.deckVisual = deckVisual;
         gm.PlayPairSound = Sound("PairSound");
         gm.SmehVedmiSound = Sound("WitchLaugh");
@@ -144,9 +145,14 @@ public static class Scenes
         gm.FonSound = Sound("BackgroundMusic").gameObject;
         gm.vedmaAi = witch;
         gm.rukaVedmaAi = witchHand;
-        // The restart button's click list in the inspector.
+        // The restart button's click list in the inspector: it undoes what FinalLose hid and showed.
         restart.onClick.AddListener(() =>
         {
+            screamer.SetActive(false);
+            gm.flameSvech.SetActive(true);
+            gm.FonSound.SetActive(true);
+            witch.SetActive(true);
+            witchHand.SetActive(true);
             gm.StartNewSession();
             restart.gameObject.SetActive(false);
         });

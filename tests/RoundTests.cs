@@ -58,6 +58,8 @@ public class RoundTests
         Host.Run(0.4f);
         Pointer("Canvas/RestartPanel");
         Assert.False(At("Canvas/RestartPanel").activeSelf);
+        Assert.False(At("Canvas/Screamer").activeSelf);
+        Assert.True(new[] { "Witch", "WitchTable/WitchHand", "CandleFlame", "BackgroundMusic" }.All(path => At(path).activeSelf));
         Assert.Equal(1, gm.Lives);
         Host.Run(9.5f);
         Assert.Equal(GameManager.GamePhase.PlayerTurn, gm.CurrentPhase);
