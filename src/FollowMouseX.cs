@@ -26,6 +26,11 @@ public class FollowMouseX : MonoBehaviour
             {
                 Debug.LogWarning("FollowMouseXSimple: isUI включён, но родитель не RectTransform.");
             }
+            // An overlay canvas converts screen points without a camera.
+            else if (parentRect.GetComponentInParent<Canvas>()?.renderMode == RenderMode.ScreenSpaceOverlay)
+            {
+                cam = null;
+            }
         }
     }
 

@@ -150,12 +150,22 @@ namespace UnityEngine
         public static T GetBuiltinResource<T>(string path) where T : Object, new() => new T { name = path };
     }
 
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay,
+        ScreenSpaceCamera,
+        WorldSpace
+    }
+
     /// <summary>
-    /// A root canvas covers the screen in screen pixels, its middle at the screen's middle.
+    /// A root canvas covers the screen in screen pixels, its middle at the screen's middle, as an
+    /// overlay; other render modes are not laid out.
     /// </summary>
     [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
     {
+        public RenderMode renderMode;
+
         private void Awake()
         {
             if (transform.parent != null) return;
@@ -174,10 +184,11 @@ namespace UnityEngine
 
     public static class RectTransformUtility
     {
-        // UI is in screen pixels, so the camera plays no part.
+        // UI is in screen pixels, as an overlay canvas takes them with no camera. A camera's ray
+        // meets the rect's plane at the world point under the screen point.
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
-            localPoint = rect.InverseTransformPoint(screenPoint);
+            localPoint = rect.InverseTransformPoint(cam == null ? (Vector3)screenPoint : cam.ScreenToWorldPoint(screenPoint));
             return true;
         }
     }

@@ -109,6 +109,8 @@ namespace UnityEngine
 
         public T GetComponent<T>() => owner.GetComponent<T>();
 
+        public T GetComponentInParent<T>() where T : Component => GetComponent<T>() ?? transform.parent?.GetComponentInParent<T>();
+
         // What the screen dump shows of this component, or null.
         internal virtual string Describe() => null;
     }
