@@ -95,6 +95,8 @@ public class MirrorClickDraw : MonoBehaviour
         if (originalSprite != null)
             spriteRenderer.sprite = originalSprite;
         revealed = false;
+        // Stops a running fade, which would hide the cover again.
+        StopAllCoroutines();
         // Reactivated fully opaque, ready for the next click.
         coverObject.SetActive(true);
         coverRenderer.color = Color.white;

@@ -57,6 +57,8 @@ public class MirrorIntroSequence : MonoBehaviour
     private CanvasGroup buttonCanvasGroup;
     private RectTransform buttonRect;
     private Coroutine shakeCoroutine;
+    // The cover fade, then the button phase it starts; ResetMirror stops whichever runs.
+    private Coroutine revealCoroutine;
 
     public AudioSource violet;
     public GameObject rukaVedma;
@@ -182,7 +184,7 @@ public class MirrorIntroSequence : MonoBehaviour
         {
             spriteRenderer.sprite = drawnSprite;
             revealed = true;
-            StartCoroutine(FadeCoverRoutine());
+            revealCoroutine = StartCoroutine(FadeCoverRoutine());
         }
     }
 
@@ -208,7 +210,7 @@ public class MirrorIntroSequence : MonoBehaviour
         coverObject.SetActive(false);
 
         // The button phase starts only once the cover has fully faded.
-        StartCoroutine(CatchButtonPhase());
+        revealCoroutine = StartCoroutine(CatchButtonPhase());
     }
 
     // Фаза с кнопкой (появление, тряска, трижды поймали)
@@ -293,6 +295,7 @@ public class MirrorIntroSequence : MonoBehaviour
     {
         if (originalSprite != null) spriteRenderer.sprite = originalSprite;
         revealed = false;
+        if (revealCoroutine != null) { StopCoroutine(revealCoroutine); revealCoroutine = null; }
         coverObject.SetActive(true);
         coverRenderer.color = Color.white;
         catchCount = 0;
