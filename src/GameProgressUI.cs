@@ -33,14 +33,15 @@ public class GameProgressUI : MonoBehaviour
         {
             livesSlider.minValue = 0;
             livesSlider.maxValue = gm.maxLives;
-            livesSlider.wholeNumbers = true;
+            // Not whole numbers, so AnimateLives can glide between counts.
+            livesSlider.wholeNumbers = false;
             // Set directly, not animated, so the slider starts at the current lives.
             livesSlider.value = gm.Lives;
         }
 
         // Начальное обновление текста пар
         if (pairsProgressText != null)
-            pairsProgressText.text = $"{gm.CollectedPairsCount}/{12}";
+            pairsProgressText.text = $"{gm.CollectedPairsCount}/{GameManager.TotalPairsToWin}";
 
         // Подписки на события
         gm.OnLivesChanged += OnLivesChanged;

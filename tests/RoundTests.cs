@@ -97,7 +97,8 @@ public class RoundTests
         EmptyDeck(gm);
         Pointer("Canvas/EndTurn");
         Assert.Equal(2, gm.Lives);
-        Assert.Equal(3f, At<Slider>("Canvas/Progress/Lives").value);
+        Host.Run(0.3f);
+        Assert.InRange(At<Slider>("Canvas/Progress/Lives").value, 2.1f, 2.9f);
         Host.Run(0.3f);
         Assert.Equal(2f, At<Slider>("Canvas/Progress/Lives").value);
     }
