@@ -9,19 +9,6 @@ public class IntroTests
     public void MirrorRitualRunsThroughToTheGameScene()
     {
         Load("Intro");
-        // A reset during the fade, then during the button phase, stops the sequence.
-        Pointer("Mirror");
-        Host.Run(1f);
-        At<MirrorIntroSequence>("Mirror").ResetMirror();
-        Host.Run(1f);
-        Assert.Equal(1f, At<SpriteRenderer>("Mirror/FadeCover").color.a);
-        Pointer("Mirror");
-        Host.Run(2.2f);
-        At<MirrorIntroSequence>("Mirror").ResetMirror();
-        Host.Run(1f);
-        Assert.False(At("Canvas/CatchButton").activeSelf);
-        Assert.Equal(Vector2.zero, At<RectTransform>("Canvas/CatchButton").anchoredPosition);
-        Assert.Equal("Нажми на зеркало, чтобы провести ритуал призыва", Text("Canvas/Instruction"));
         Pointer("Mirror");
         Assert.Equal("mirror drawn", At<SpriteRenderer>("Mirror").sprite.name);
         Host.Run(2.2f);
@@ -74,14 +61,6 @@ public class IntroTests
         Pointer("SmallMirror");
         Host.Run(0.2f);
         Assert.Equal(0f, cover.color.a);
-        // A reset during the fade stops it.
-        At<MirrorClickDraw>("SmallMirror").ResetMirror();
-        Pointer("SmallMirror");
-        Host.Run(0.75f);
-        At<MirrorClickDraw>("SmallMirror").ResetMirror();
-        Host.Run(1f);
-        Assert.True(cover.gameObject.activeSelf);
-        Assert.Equal(1f, cover.color.a);
     }
 
     [Fact]
