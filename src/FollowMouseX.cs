@@ -24,7 +24,7 @@ public class FollowMouseX : MonoBehaviour
             
             if (parentRect == null)
             {
-                Debug.LogWarning("FollowMouseXSimple: isUI включён, но родитель не RectTransform.");
+                Debug.LogWarning("FollowMouseX: isUI включён, но родитель не RectTransform.");
             }
             // An overlay canvas converts screen points without a camera.
             else if (parentRect.GetComponentInParent<Canvas>()?.renderMode == RenderMode.ScreenSpaceOverlay)

@@ -26,7 +26,7 @@ public class ScratchReveal : MonoBehaviour
     {
         if (mask == null || drawingRenderer == null)
         {
-            Debug.LogError("ScratchReveal2D: Назначьте mask и drawingRenderer!");
+            Debug.LogError("ScratchReveal: Назначьте mask и drawingRenderer!");
             enabled = false;
             return;
         }
@@ -34,7 +34,7 @@ public class ScratchReveal : MonoBehaviour
         Sprite sprite = drawingRenderer.sprite;
         if (sprite == null)
         {
-            Debug.LogError("ScratchReveal2D: У drawingRenderer не назначен спрайт!");
+            Debug.LogError("ScratchReveal: У drawingRenderer не назначен спрайт!");
             enabled = false;
             return;
         }
