@@ -37,7 +37,7 @@ public class FollowMouseX : MonoBehaviour
     void Update()
     {
         Vector2 mousePos = Input.mousePosition;
-        float minXToMouse;
+        float mouseX;
         
         if (isUI && parentRect != null)
         {
@@ -48,25 +48,25 @@ public class FollowMouseX : MonoBehaviour
                 cam,
                 out Vector2 localPoint
             );
-            minXToMouse = localPoint.x;
+            mouseX = localPoint.x;
             
             // Ограничиваем вручную
-            minXToMouse = Mathf.Clamp(minXToMouse, minX, maxX);
+            mouseX = Mathf.Clamp(mouseX, minX, maxX);
             
             Vector3 pos = transform.localPosition;
-            pos.x = minXToMouse;
+            pos.x = mouseX;
             transform.localPosition = pos;
         }
         else
         {
             // 3D-режим (SpriteRenderer, MeshRenderer и т.д.)
-            minXToMouse = cam.ScreenToWorldPoint(new Vector3(mousePos.x, mousePos.y, -cam.transform.position.z)).x;
+            mouseX = cam.ScreenToWorldPoint(new Vector3(mousePos.x, mousePos.y, -cam.transform.position.z)).x;
             
             // Ограничиваем вручную
-            minXToMouse = Mathf.Clamp(minXToMouse, minX, maxX);
+            mouseX = Mathf.Clamp(mouseX, minX, maxX);
             
             Vector3 pos = transform.position;
-            pos.x = minXToMouse;
+            pos.x = mouseX;
             transform.position = pos;
         }
     }
