@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -92,8 +93,8 @@ public class DeckVisual : MonoBehaviour
         int visibleCount = Mathf.Min(maxVisibleCards, total);
         int startIndex = total - visibleCount; 
 
-        System.Collections.Generic.List<Transform> cardsToAnim = new System.Collections.Generic.List<Transform>();
-        System.Collections.Generic.List<Vector3> originalLocalPositions = new System.Collections.Generic.List<Vector3>();
+        List<Transform> cardsToAnim = new List<Transform>();
+        List<Vector3> originalLocalPositions = new List<Vector3>();
 
         for (int i = 0; i < visibleCount; i++)
         {

@@ -10,7 +10,7 @@ using System.Collections;
 public class GameProgressUI : MonoBehaviour
 {
     [Header("UI Элементы")]
-    [SerializeField] private UnityEngine.UI.Slider livesSlider;          // слайдер жизней
+    [SerializeField] private Slider livesSlider;                         // слайдер жизней
     [SerializeField] private TextMeshProUGUI pairsProgressText;          // текст "собрано / всего"
     [SerializeField] private float livesChangeSpeed = 0.5f;              // скорость изменения слайдера
 
