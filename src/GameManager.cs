@@ -694,7 +694,7 @@ public class GameManager : MonoBehaviour
         if (Lives <= 0)
         {
             IsFinalVictory = false;
-            ResultMessage = $"Вы проиграли!";
+            ResultMessage = "Вы проиграли!";
             Debug.Log(ResultMessage);
             OnGameEnded?.Invoke(ResultMessage);
             OnPhaseChanged?.Invoke();

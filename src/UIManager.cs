@@ -220,8 +220,8 @@ public class UIManager : MonoBehaviour
         card1.PlayDissolve();
         card2.PlayDissolve();
 
-        if (selectedCard1 != null) selectedCard1 = null;
-        if (selectedCard2 != null) selectedCard2 = null;
+        selectedCard1 = null;
+        selectedCard2 = null;
         // Removed now so later passes over playerCardUIs, such as interactivity and the red
         // highlight, skip the dissolving pair.
         playerCardUIs.Remove(card1);
@@ -438,9 +438,8 @@ public class UIManager : MonoBehaviour
             RectTransform rt = playerCardUIs[i].GetComponent<RectTransform>();
 
             float x = startX + i * cardOverlapOffset;
-            float y = 0f;
 
-            rt.localPosition = new Vector3(x, y, 0);
+            rt.localPosition = new Vector3(x, 0f, 0);
 
             rt.localRotation = Quaternion.identity;
         }
